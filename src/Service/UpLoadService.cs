@@ -215,7 +215,7 @@ namespace ValreVio.Service
 
                 // LastWriteTime stores the time of import, not the file's own timestamp.
                 var imgLastModified = DateTime.Now;
-                var imgFormat = fileFtp.Extension == "png" ? "image/png" : "image/jpg";
+                var imgFormat = fileFtp.Extension.ToLower() == "png" ? "image/png" : "image/jpg";
 
                 // Compress
                 content64 = ImportUtils.ComprimirImagem(content64, 80, 1024);
@@ -493,7 +493,7 @@ namespace ValreVio.Service
 
                     // Length records the original file size in bytes, not the size of the
                     // compressed content.
-                    SaveFile(filename, bytes.Length, content64, th64, imgLastModified, ref id, imgFormat, conString);
+                    SaveFile(Path.GetFileName(filename), bytes.Length, content64, th64, imgLastModified, ref id, imgFormat, conString);
                     if (listorder.Trim() == "100")
                     {
                         var cmdupprod = new SqlCommand("update [Product] set PictureID = @pictureid where id = @id", conn);
@@ -512,7 +512,7 @@ namespace ValreVio.Service
                     {
                         id = color.PictureID;
 
-                        SaveFile(filename, bytes.Length, content64, th64, imgLastModified, ref id, imgFormat, conString);
+                        SaveFile(Path.GetFileName(filename), bytes.Length, content64, th64, imgLastModified, ref id, imgFormat, conString);
 
                         if (listorder.Trim() == "100")
                         {
@@ -602,9 +602,7 @@ namespace ValreVio.Service
                 authentication.Senha = senha;
                 authentication.contrato = contrato;
 
-                // filename here is the full path returned by Directory.GetFiles, not just the file
-                // name.
-                var resp = upload.ImportarArquivo(authentication, sobreporFotos, filename, codigo, colorcode, listorder,
+                var resp = upload.ImportarArquivo(authentication, sobreporFotos, Path.GetFileName(filename), codigo, colorcode, listorder,
                     bytes, content64, th64, imgLastModified, imgFormat);
 
                 if (resp.status == UpLoadPhotoWS.Status.Erro)

@@ -118,4 +118,107 @@ namespace ValreVio.UpLoadPhotoWS {
             }
         }
     }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.7.3062.0")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://tempuri.org/")]
+    public enum Status {
+        
+        /// <remarks/>
+        Sucesso,
+        
+        /// <remarks/>
+        Erro,
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.ServiceContractAttribute(Namespace="http://tempuri.org/", ConfigurationName="UpLoadPhotoWS.UploadPhotoSoap")]
+    public interface UploadPhotoSoap {
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ImportarArquivo", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        ImportarArquivoResponse ImportarArquivo(ImportarArquivoRequest request);
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="ImportarArquivo", WrapperNamespace="http://tempuri.org/", IsWrapped=true)]
+    public partial class ImportarArquivoRequest {
+        
+        [System.ServiceModel.MessageHeaderAttribute(Namespace="http://tempuri.org/")]
+        public Authentication Authentication;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://tempuri.org/", Order=0)]
+        public bool sobreporFotos;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://tempuri.org/", Order=1)]
+        public string filename;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://tempuri.org/", Order=2)]
+        public string codigo;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://tempuri.org/", Order=3)]
+        public string colorcode;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://tempuri.org/", Order=4)]
+        public string listorder;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://tempuri.org/", Order=5)]
+        [System.Xml.Serialization.XmlElementAttribute(DataType="base64Binary")]
+        public byte[] fileBuffer;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://tempuri.org/", Order=6)]
+        public string contentBase64;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://tempuri.org/", Order=7)]
+        public string thumbBase64;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://tempuri.org/", Order=8)]
+        public System.DateTime lastWriteTime;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://tempuri.org/", Order=9)]
+        public string contentType;
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="ImportarArquivoResponse", WrapperNamespace="http://tempuri.org/", IsWrapped=true)]
+    public partial class ImportarArquivoResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://tempuri.org/", Order=0)]
+        public Response ImportarArquivoResult;
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class UploadPhotoSoapClient : System.ServiceModel.ClientBase<UploadPhotoSoap>, UploadPhotoSoap {
+        
+        public UploadPhotoSoapClient() {
+        }
+        
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+        ImportarArquivoResponse UploadPhotoSoap.ImportarArquivo(ImportarArquivoRequest request) {
+            return base.Channel.ImportarArquivo(request);
+        }
+        
+        public Response ImportarArquivo(Authentication Authentication, bool sobreporFotos, string filename, string codigo, string colorcode, string listorder, byte[] fileBuffer, string contentBase64, string thumbBase64, System.DateTime lastWriteTime, string contentType) {
+            ImportarArquivoRequest inValue = new ImportarArquivoRequest();
+            inValue.Authentication = Authentication;
+            inValue.sobreporFotos = sobreporFotos;
+            inValue.filename = filename;
+            inValue.codigo = codigo;
+            inValue.colorcode = colorcode;
+            inValue.listorder = listorder;
+            inValue.fileBuffer = fileBuffer;
+            inValue.contentBase64 = contentBase64;
+            inValue.thumbBase64 = thumbBase64;
+            inValue.lastWriteTime = lastWriteTime;
+            inValue.contentType = contentType;
+            ImportarArquivoResponse retVal = ((UploadPhotoSoap)(this)).ImportarArquivo(inValue);
+            return retVal.ImportarArquivoResult;
+        }
+    }
 }
