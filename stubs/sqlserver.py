@@ -22,7 +22,7 @@ import uuid
 SCHEMA = os.path.join(os.path.dirname(os.path.abspath(__file__)), '..', 'src', 'schema.sql')
 COLLATION = bytes([0x09, 0x04, 0xD0, 0x00, 0x34])  # Latin1_General_CI_AS
 EPOCH = datetime.datetime(1900, 1, 1)
-MORE, ERROR, COUNT, ATTENTION = 0x01, 0x02, 0x10, 0x20
+MORE, ERROR, COUNT = 0x01, 0x02, 0x10
 
 
 def b_varchar(text):
@@ -53,12 +53,12 @@ def column_types(schema):
 
 
 def type_info(kind):
-    return {'uniqueidentifier': b'\x24\x10', 'int': b'\x26\x04', 'bigint': b'\x26\x08',
-            'bit': b'\x68\x01', 'datetime': b'\x6f\x08'}.get(kind, b'\xe7\xff\xff' + COLLATION)
+    return {'uniqueidentifier': b'\x24\x10', 'int': b'\x26\x04', 'bit': b'\x68\x01',
+            'datetime': b'\x6f\x08'}.get(kind, b'\xe7\xff\xff' + COLLATION)
 
 
 def encode(kind, value):
-    if kind == 'nvarchar' or kind not in ('uniqueidentifier', 'int', 'bigint', 'bit', 'datetime'):
+    if kind == 'nvarchar':
         if value is None:
             return b'\xff' * 8
         data = str(value).encode('utf-16-le')
@@ -70,8 +70,6 @@ def encode(kind, value):
         return b'\x10' + uuid.UUID(value).bytes_le
     if kind == 'int':
         return b'\x04' + struct.pack('<i', value)
-    if kind == 'bigint':
-        return b'\x08' + struct.pack('<q', value)
     if kind == 'bit':
         return b'\x01' + bytes([1 if value else 0])
     delta = datetime.datetime.fromisoformat(value) - EPOCH
@@ -88,8 +86,6 @@ def decode(kind, raw):
         days, ticks = struct.unpack('<iI', raw)
         moment = EPOCH + datetime.timedelta(days=days, seconds=ticks / 300)
         return moment.isoformat(' ', 'milliseconds')
-    if kind == 0x6D:
-        return struct.unpack('<d' if len(raw) == 8 else '<f', raw)[0]
     return int.from_bytes(raw, 'little', signed=kind != 0x68)
 
 
@@ -101,7 +97,7 @@ def parameters(data, pos):
         name = data[pos + 1:pos + 1 + 2 * size].decode('utf-16-le')
         kind = data[pos + 2 + 2 * size]
         pos += 3 + 2 * size
-        if kind in (0xE7, 0xEF):  # nvarchar, nchar
+        if kind == 0xE7:  # nvarchar
             size, = struct.unpack_from('<H', data, pos)
             pos += 7
             if size == 0xFFFF:  # nvarchar(max): PLP chunks
@@ -120,7 +116,7 @@ def parameters(data, pos):
                 value = None if size == 0xFFFF else data[pos + 2:pos + 2 + size]
                 pos += 2 + (0 if size == 0xFFFF else size)
             value = None if value is None else value.decode('utf-16-le')
-        else:  # uniqueidentifier, intn, bitn, datetimen, floatn
+        else:  # uniqueidentifier, intn, bitn, datetimen
             size = data[pos + 1]
             value = decode(kind, data[pos + 2:pos + 2 + size])
             pos += 2 + size
@@ -160,10 +156,7 @@ class Database:
         if not cursor.description:
             return [(b'', max(cursor.rowcount, 0))]
         rows = cursor.fetchall()
-        kinds = []
-        for i, column in enumerate(cursor.description):
-            sample = next((row[i] for row in rows if row[i] is not None), None)
-            kinds.append(self.types.get(column[0].lower(), 'bigint' if isinstance(sample, int) else 'nvarchar'))
+        kinds = [self.types.get(column[0].lower(), 'nvarchar') for column in cursor.description]
         tokens = struct.pack('<BH', 0x81, len(kinds)) + b''.join(
             struct.pack('<IH', 0, 1) + type_info(kind) + b_varchar(column[0])
             for kind, column in zip(kinds, cursor.description))
@@ -235,8 +228,6 @@ class Session(socketserver.StreamRequestHandler):
                     continue
                 values = parameters(data, pos + 6)
                 self.send(database.answer(values[0][1], {name.lstrip('@'): value for name, value in values[2:]}))
-            elif kind == 0x06:
-                self.send(done(ATTENTION))
             else:
                 self.send(error('Request type %d is not supported.' % kind) + done(ERROR))
 
