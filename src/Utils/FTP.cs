@@ -14,11 +14,13 @@ namespace ValreVio.Utils
     {
         private readonly string folder = AppSettings.GetAppSettingsValue("ServidorFTP").TrimEnd('/') + "/";
 
+        private readonly NetworkCredential credentials = new NetworkCredential(AppSettings.GetAppSettingsValue("UsuarioFTP"), AppSettings.GetAppSettingsValue("SenhaFTP"));
+
         private FtpWebRequest Request(string path, string method)
         {
             var request = (FtpWebRequest)WebRequest.Create(folder + path);
             request.Method = method;
-            request.Credentials = new NetworkCredential(AppSettings.GetAppSettingsValue("UsuarioFTP"), AppSettings.GetAppSettingsValue("SenhaFTP"));
+            request.Credentials = credentials;
             return request;
         }
 

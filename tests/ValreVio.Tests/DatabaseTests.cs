@@ -105,15 +105,14 @@ namespace ValreVio.Tests
             new UpLoadService().UploadFiles();
 
             var left = Directory.GetFiles(Pasta).Select(Path.GetFileName).Single();
-            var zipPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Fotos Enviadas", DateTime.Now.ToString("ddMMyyyy") + ".zip");
-            using (var zip = ZipFile.Read(zipPath))
+            using (var zip = ZipFile.Read(SentZip))
                 Assert.True(zip.ContainsEntry(names.Single(n => n != left)));
 
             Set("BackupArquivos", "0", "TopEnvios", "0");
             new UpLoadService().UploadFiles();
 
             Assert.Empty(Directory.GetFiles(Pasta));
-            using (var zip = ZipFile.Read(zipPath))
+            using (var zip = ZipFile.Read(SentZip))
                 Assert.False(zip.ContainsEntry(left));
             Assert.Equal(2, Sql("select ID from [File] where Name like @p0", code + "%").Count);
         }

@@ -50,6 +50,12 @@ namespace ValreVio.Tests
             return File.Exists(log) ? File.ReadAllText(log) : "";
         }
 
+        /// <summary>The day's archive of imported local files, beside the program.</summary>
+        protected static string SentZip
+        {
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Fotos Enviadas", DateTime.Now.ToString("ddMMyyyy") + ".zip"); }
+        }
+
         protected static byte[] Photo(int width, int height, ImageFormat format)
         {
             using (var bitmap = new Bitmap(width, height))

@@ -1,4 +1,3 @@
-using System;
 using System.Drawing.Imaging;
 using System.IO;
 using Ionic.Zip;
@@ -21,7 +20,7 @@ namespace ValreVio.Tests
 
             Assert.Equal(photo, File.ReadAllBytes(Path.Combine(UploadPhotoFolder, name)));
             Assert.False(File.Exists(Path.Combine(Pasta, name)));
-            using (var zip = ZipFile.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Fotos Enviadas", DateTime.Now.ToString("ddMMyyyy") + ".zip")))
+            using (var zip = ZipFile.Read(SentZip))
                 Assert.True(zip.ContainsEntry(name));
 
             Set("SenhaAPI", "errada");
