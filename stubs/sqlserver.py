@@ -234,6 +234,7 @@ class Session(socketserver.StreamRequestHandler):
 
 def main():
     port, path, user, password = sys.argv[1:5]
+    socketserver.ThreadingTCPServer.allow_reuse_address = True
     server = socketserver.ThreadingTCPServer(('127.0.0.1', int(port)), Session)
     server.daemon_threads = True
     server.database, server.user, server.password = Database(path), user, password

@@ -51,7 +51,7 @@ namespace ValreVio.Service
                     {
                         string extension = Path.GetExtension(filename).ToLower();
 
-                        if (imgTypes.Contains(extension))
+                        if (imgTypes.Split('|').Contains(extension))
                         {
                             try
                             {
@@ -90,7 +90,7 @@ namespace ValreVio.Service
                     {
                         string extension = file.Extension;
 
-                        if (imgTypes.Contains(extension.ToLower()))
+                        if (imgTypes.Split('|').Contains("." + extension.ToLower()))
                         {
                             try
                             {
@@ -145,7 +145,7 @@ namespace ValreVio.Service
             if (usaAPI.Trim() != "1")
             {
                 // BANCO DE DADOS DIRETO
-                SqlConnection conn = new SqlConnection();
+                using SqlConnection conn = new SqlConnection();
                 conn.ConnectionString = conString;
 
                 string queryProduct = "select top 1 id, code, pictureid from product where code = @code";
@@ -307,7 +307,7 @@ namespace ValreVio.Service
                     // Title joins the parts with " - ". Example: codigo "123", colorcode "05" and
                     // listorder "2" give "123 - 05 - 2". The upsert in the else branch matches on
                     // this exact text.
-                    cmdnewprodfoto.Parameters.AddWithValue("@title", codigo + (colorcode != string.Empty ? " - " + colorcode : "")
+                    cmdnewprodfoto.Parameters.AddWithValue("@title", codigo + (!String.IsNullOrEmpty(colorcode) ? " - " + colorcode : "")
                         + (listorder != string.Empty ? " - " + listorder : ""));
                     // MainMedia is true only when listorder is exactly "1", untrimmed.
                     cmdnewprodfoto.Parameters.AddWithValue("@mainmedia", listorder == "1"); //Related with the listorder
@@ -338,7 +338,7 @@ namespace ValreVio.Service
                     cmdnewprodfoto.Parameters.AddWithValue("@id", Guid.NewGuid());
                     cmdnewprodfoto.Parameters.AddWithValue("@productid", produto.ID);
                     cmdnewprodfoto.Parameters.AddWithValue("@mediaid", id);
-                    cmdnewprodfoto.Parameters.AddWithValue("@title", codigo + (colorcode != string.Empty ? " - " + colorcode : "")
+                    cmdnewprodfoto.Parameters.AddWithValue("@title", codigo + (!String.IsNullOrEmpty(colorcode) ? " - " + colorcode : "")
                         + (listorder != string.Empty ? " - " + listorder : ""));
                     cmdnewprodfoto.Parameters.AddWithValue("@mainmedia", listorder == "1");//Related with the listorder
                     cmdnewprodfoto.Connection.Open();
@@ -408,7 +408,7 @@ namespace ValreVio.Service
             if (usaAPI.Trim() != "1")
             {
                 // BANCO DE DADOS DIRETO
-                SqlConnection conn = new SqlConnection();
+                using SqlConnection conn = new SqlConnection();
                 conn.ConnectionString = conString;
 
                 string queryProduct = "select top 1 id, code, pictureid from product where code = @code";
@@ -547,7 +547,7 @@ namespace ValreVio.Service
                     cmdnewprodfoto.Parameters.AddWithValue("@id", Guid.NewGuid());
                     cmdnewprodfoto.Parameters.AddWithValue("@productid", produto.ID);
                     cmdnewprodfoto.Parameters.AddWithValue("@mediaid", id);
-                    cmdnewprodfoto.Parameters.AddWithValue("@title", codigo + (colorcode != string.Empty ? " - " + colorcode : "") 
+                    cmdnewprodfoto.Parameters.AddWithValue("@title", codigo + (!String.IsNullOrEmpty(colorcode) ? " - " + colorcode : "") 
                         + (listorder != string.Empty ? " - " + listorder : ""));
                     cmdnewprodfoto.Parameters.AddWithValue("@mainmedia", listorder == "1"); //Related with the listorder
                     cmdnewprodfoto.Connection.Open();
@@ -573,7 +573,7 @@ namespace ValreVio.Service
                     cmdnewprodfoto.Parameters.AddWithValue("@id", Guid.NewGuid());
                     cmdnewprodfoto.Parameters.AddWithValue("@productid", produto.ID);
                     cmdnewprodfoto.Parameters.AddWithValue("@mediaid", id);
-                    cmdnewprodfoto.Parameters.AddWithValue("@title", codigo + (colorcode != string.Empty ? " - " + colorcode : "") 
+                    cmdnewprodfoto.Parameters.AddWithValue("@title", codigo + (!String.IsNullOrEmpty(colorcode) ? " - " + colorcode : "") 
                         + (listorder != string.Empty ? " - " + listorder : ""));
                     cmdnewprodfoto.Parameters.AddWithValue("@mainmedia", listorder == "1");//Related with the listorder
                     cmdnewprodfoto.Connection.Open();
@@ -628,7 +628,7 @@ namespace ValreVio.Service
 
                 // DotNetZip opens the day's archive if it already exists, so all files sent on one
                 // day go into one zip named by the date as ddMMyyyy.
-                Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile(zipPath);
+                using Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile(zipPath);
 
                 // Create the directory if it does not exist.
                 if (!Directory.Exists(pathToMove))
@@ -690,15 +690,17 @@ namespace ValreVio.Service
         {
             // CriarPasta is outside the try, so its exceptions reach the caller. Called from the
             // catch in UploadFiles, such an exception ends the whole run. Errors from the move
-            // itself are swallowed.
+            // itself are logged, and the file stays where it is.
             new FTP().CriarPasta(folder);
 
             try
             {
                 new FTP().MoveFileErro(folder, file);
             }
-            catch (Exception)
-            { }
+            catch (Exception e)
+            {
+                Log("O arquivo " + file + " NÃO foi movido para " + folder + ". " + e.Message);
+            }
         }
 
         public void MoveFileZipFTP(string file, string zipName)
@@ -747,7 +749,7 @@ namespace ValreVio.Service
             // Definido em arquivo de importação
             var sobreporFotos = AppSettings.GetAppSettingsValue("SobreporFotos").Trim() == "1";
 
-            SqlConnection sqlConnection1 = new SqlConnection();
+            using SqlConnection sqlConnection1 = new SqlConnection();
 
             sqlConnection1.ConnectionString = conString;
 

@@ -35,7 +35,7 @@ namespace ValreVio.Tests
 
             var media = Sql(@"select m.Title, m.MainMedia, f.ID, f.Name, f.ContentType, f.ContentBase64, f.ThumbBase64
                               from ProductMedia m join [File] f on f.ID = m.MediaID where m.ProductID = @p0 order by f.Name", product);
-            Assert.Equal(new[] { code + " - ", code + " - AZ - 100", code + " - VM - 1" }, media.Select(m => m[0]));
+            Assert.Equal(new[] { code, code + " - AZ - 100", code + " - VM - 1" }, media.Select(m => m[0]));
             Assert.Equal(new object[] { false, false, true }, media.Select(m => m[1]));
             Assert.Equal(new[] { code + ".png", code + "_AZ_100.jpg", code + "_VM_1.JPEG" }, media.Select(m => m[3]));
             Assert.Equal(new[] { "image/png", "image/jpg", "image/jpg" }, media.Select(m => m[4]));

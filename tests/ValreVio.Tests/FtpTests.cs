@@ -27,7 +27,7 @@ namespace ValreVio.Tests
             new UpLoadService().UploadFiles();
 
             var media = Sql("select m.Title, f.Name, f.ContentType from ProductMedia m join [File] f on f.ID = m.MediaID where m.ProductID = @p0", product);
-            Assert.Equal(new object[] { code + " -  - 1", code + "_1.PNG", "image/png" }, media.Single());
+            Assert.Equal(new object[] { code + " - 1", code + "_1.PNG", "image/png" }, media.Single());
             Assert.Equal(new[] { code + "_1.PNG" }, FtpList("FotosEnviadas/"));
             Assert.Equal(new[] { unknown }, FtpList("FotosErro/"));
             Assert.Contains("O arquivo " + unknown + " NÃO foi processado devido a um erro. Produto " + unknown.Replace(".jpg", "") + " não encontrado.", Log());
