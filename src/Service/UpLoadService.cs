@@ -136,7 +136,7 @@ namespace ValreVio.Service
 
             #region Check filename
 
-            ValreVio.Utils.ImportUtils.CheckFilename(fileFtp.Name, out codigo, out colorcode, out listorder);
+            ImportUtils.CheckFilename(fileFtp.Name, out codigo, out colorcode, out listorder);
 
             #endregion
 
@@ -156,7 +156,7 @@ namespace ValreVio.Service
                 // AddWithValue with a null value leaves the parameter unsent, and SqlClient
                 // rejects the query. So a null code is sent as an empty string and simply finds no
                 // product.
-                cmdProd.Parameters.AddWithValue("@code", (object)codigo ?? string.Empty);
+                cmdProd.Parameters.AddWithValue("@code", codigo ?? string.Empty);
                 cmdProd.Connection.Open();
 
                 SqlDataReader prod = cmdProd.ExecuteReader();
@@ -178,7 +178,7 @@ namespace ValreVio.Service
                     var queryProductColor = "select a.id, a.code, a.pictureid from productcolor a join product b on b.id = a.productid where b.code = @code";
 
                     var cmdProdCol = new SqlCommand(queryProductColor, conn);
-                    cmdProdCol.Parameters.AddWithValue("@code", (object)codigo ?? string.Empty);
+                    cmdProdCol.Parameters.AddWithValue("@code", codigo ?? string.Empty);
                     cmdProdCol.Connection.Open();
 
                     SqlDataReader col = cmdProdCol.ExecuteReader();
@@ -416,7 +416,7 @@ namespace ValreVio.Service
                 Product produto = null;
 
                 var cmdProd = new SqlCommand(queryProduct, conn);
-                cmdProd.Parameters.AddWithValue("@code", (object)codigo ?? string.Empty);
+                cmdProd.Parameters.AddWithValue("@code", codigo ?? string.Empty);
                 cmdProd.Connection.Open();
 
                 SqlDataReader prod = cmdProd.ExecuteReader();
@@ -436,7 +436,7 @@ namespace ValreVio.Service
                     var queryProductColor = "select a.id, a.code, a.pictureid from productcolor a join product b on b.id = a.productid where b.code = @code";
 
                     var cmdProdCol = new SqlCommand(queryProductColor, conn);
-                    cmdProdCol.Parameters.AddWithValue("@code", (object)codigo ?? string.Empty);
+                    cmdProdCol.Parameters.AddWithValue("@code", codigo ?? string.Empty);
                     cmdProdCol.Connection.Open();
 
                     SqlDataReader col = cmdProdCol.ExecuteReader();
@@ -753,7 +753,7 @@ namespace ValreVio.Service
 
             sqlConnection1.ConnectionString = conString;
 
-            var cmd = new SqlCommand();
+            SqlCommand cmd;
 
             if (sobreporFotos)
             {
